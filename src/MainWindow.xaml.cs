@@ -72,6 +72,7 @@ namespace JalvoZa
                 throw new ArgumentException("Only http and https document addresses are supported.");
             }
             this.url = documentUri.AbsoluteUri;
+            contentType = "";
             try
             {
                 HttpWebRequest webrequest = WebRequest.Create(url) as HttpWebRequest;
