@@ -22,6 +22,7 @@ namespace JalvoZa
         private string filePath = @"C:/Windows/Temp/Syneno_Document_Print.pdf".Trim();
         private PdfPrint pdfPrint;
         private HtmlToPdfConverter htmlToPdfConverter;
+        private readonly object printLock = new object();
         #endregion
 
         public MainWindow()
@@ -40,7 +41,14 @@ namespace JalvoZa
                     socket = sckt;
                     sckt.OnOpen = () => OnOpen();
                     sckt.OnClose = () => OnClose();
-                    sckt.OnMessage = message => OnMessage(message);
+                    sckt.OnMessage = message =>
+                    {
+                        lock (printLock)
+                        {
+                            socket = sckt;
+                            OnMessage(message);
+                        }
+                    };
                 });
             }
             catch (Exception e)
@@ -96,19 +104,21 @@ namespace JalvoZa
             }
             catch (Exception)
             {
-
+                throw;
             }
 
             if (contentType.Equals("application/pdf"))
             {
                 try
                 {
-                    WebClient wc = new WebClient();
-                    wc.DownloadFile(url, filePath);
+                    using (WebClient wc = new WebClient())
+                    {
+                        wc.DownloadFile(url, filePath);
+                    }
                 }
                 catch (Exception)
                 {
-
+                    throw;
                 }
             }
             else
@@ -158,6 +168,7 @@ namespace JalvoZa
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
         }
