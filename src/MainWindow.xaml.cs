@@ -19,7 +19,7 @@ namespace JalvoZa
         private IWebSocketConnection socket;
         private WebSocketServer server;
         private string contentType = "";
-        private string filePath = @"C:/Windows/Temp/Syneno_Document_Print.pdf".Trim();
+        private string filePath = @"C:/Windows/Temp/Syneno_Document_Print.pdf";
         private PdfPrint pdfPrint;
         private HtmlToPdfConverter htmlToPdfConverter;
         private readonly object printLock = new object();
@@ -67,7 +67,7 @@ namespace JalvoZa
             }
             catch (Exception e)
             {
-                socket.Send(JsonConvert.SerializeObject(new RequestDto { Type = "Error", Data = e.Message.ToString() }).ToString());
+                socket.Send(JsonConvert.SerializeObject(new RequestDto { Type = "Error", Data = e.Message }));
             }
         }
 
@@ -152,9 +152,8 @@ namespace JalvoZa
                 pdfPrint.DocumentName = "Syneno_Document_Print";
                 pdfPrint.Resolution = 300;
                 pdfPrint.ShowStatusDialog = false;
-                var printerName = printer_name;
                 var matchingPrinter = PrinterSettings.InstalledPrinters.Cast<string>()
-                    .FirstOrDefault(p => p.ToLower().Contains(printerName.ToLower()));
+                    .FirstOrDefault(p => p.ToLower().Contains(printer_name.ToLower()));
                 if (matchingPrinter != null)
                 {
                     pdfPrint.PrinterSettings.PrinterName = matchingPrinter;
